@@ -1,0 +1,11 @@
+using UnityEngine;
+
+public class Sounder : MonoBehaviour
+{
+    /// <summary>
+    /// Lets inspector events such as button callbacks play any named sound.
+    /// </summary>
+    public void Play(string sound) {
+        SoundController.Get(sound).Play();
+    }
+}
