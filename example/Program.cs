@@ -25,6 +25,7 @@ public static class Program
     static TileController _hovered;
 
     static Program() {
+        Assets.Register();
         AudioSource.played += source => _sounds.Add(source.name);
     }
 
@@ -36,7 +37,6 @@ public static class Program
 
     public static string Boot() {
         _sounds.Clear();
-        Assets.Register();
         Host.Boot(typeof(GameController).Assembly, "Menu");
         Host.Run(_settle);
         return Screen();
@@ -68,7 +68,7 @@ public static class Program
     }
 
     static bool TypeIn(string text) {
-        var field = Object.FindObjectsOfType<TMP_InputField>().FirstOrDefault();
+        var field = Field();
         if (field == null) { return false; }
         field.text = text;
         return true;
@@ -94,13 +94,15 @@ public static class Program
         return true;
     }
 
+    static TMP_InputField Field() => Object.FindObjectsOfType<TMP_InputField>().FirstOrDefault();
+
     static TileController TileAt(Vector2Int cell) => Object.FindObjectsOfType<TileController>().FirstOrDefault(c => c.Pos == cell);
 
     static string Label(Button button) => button.GetComponentInChildren<TextMeshProUGUI>()?.text ?? button.name;
 
     static string Screen() {
         var s = new StringBuilder("scene: " + SceneManager.GetActiveScene().name + "\n");
-        var field = Object.FindObjectsOfType<TMP_InputField>().FirstOrDefault();
+        var field = Field();
         if (field != null) { s.Append("level: " + field.text.Replace("\n", "|") + "\n"); }
         if (MatchController.I) { Grid(s); }
         var ui = Object.FindObjectsOfType<GameplayUIController>().FirstOrDefault();

@@ -19,10 +19,12 @@ namespace UnityEngine
         public void SetTrigger(string name) { _params[name] = true; }
         public bool GetBool(string name) => _params.TryGetValue(name, out var v) && v is true;
 
-        public AnimatorStateInfo GetCurrentAnimatorStateInfo(int layerIndex) => (_layers ??= new AnimatorStateInfo[layerCount])[layerIndex];
+        AnimatorStateInfo[] Layers => _layers ??= new AnimatorStateInfo[layerCount];
+
+        public AnimatorStateInfo GetCurrentAnimatorStateInfo(int layerIndex) => Layers[layerIndex];
 
         public void Play(int stateNameHash, int layer, float normalizedTime) {
-            (_layers ??= new AnimatorStateInfo[layerCount])[layer] = new AnimatorStateInfo { fullPathHash = stateNameHash, normalizedTime = normalizedTime };
+            Layers[layer] = new AnimatorStateInfo { fullPathHash = stateNameHash, normalizedTime = normalizedTime };
         }
     }
 
