@@ -86,8 +86,8 @@ public class TileController : MonoBehaviour
     }
 
     public void MoveTo(TileController target, Vector2Int dest) {
-        // Starting a new move stops the previous partner first.
-        if (_moveTarget != null) { _moveTarget.StopMoving(true); }
+        // Starting a new move stops the previous partner and this tile's own move first.
+        if (_moveTarget != null) { _moveTarget.StopMoving(true); StopMoving(true); }
 
         if (dest == Pos) {
             StopMoving(true);

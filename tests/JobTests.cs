@@ -80,6 +80,9 @@ public class JobTests
     public void PiecesWalkToTheirMeetingCellsOneStepATick() {
         Assert.Contains(".  b  .  .  b  .\n", Custom("b....b", "click 0 0", "click 5 0"));
         Assert.Contains(".  .  b  b  .  .\n", Program.Do("wait 0.666"));
+        // A piece sent off again while it walks leaves its old move and still takes one step a tick.
+        var screen = Custom("o...o|.....|.....|.....|.o..b", "click 0 0", "click 4 0", "click 1 0", "click 1 4");
+        Assert.Contains(".  .  .  o  .\n.  o  .  .  .\n.  .  .  .  .\n.  o  .  .  .\n", screen);
     }
 
     [Fact]
