@@ -260,8 +260,8 @@ public class MatchController : MonoBehaviour {
 	/// </summary>
 	public static Vector3 TileToWorldPos(Vector2 tilePos) {
 		return new Vector3(
-			(tilePos.x + I.tileOffset.x) * 1, 0,
-			-(tilePos.y + I.tileOffset.y) * 1
+			(tilePos.x + I.tileOffset.x) * GameController.TileSize, 0,
+			-(tilePos.y + I.tileOffset.y) * GameController.TileSize
 		);
 	}
 
@@ -270,8 +270,8 @@ public class MatchController : MonoBehaviour {
 	/// </summary>
 	public static Vector2Int WorldToTilePos(Vector3 worldPos) {
 		return new Vector2Int(
-			Mathf.RoundToInt((worldPos.x / 1) - I.tileOffset.x),
-			Mathf.RoundToInt(-(worldPos.z / 1) - I.tileOffset.y)
+			Mathf.RoundToInt((worldPos.x / GameController.TileSize) - I.tileOffset.x),
+			Mathf.RoundToInt(-(worldPos.z / GameController.TileSize) - I.tileOffset.y)
 		);
 	}
 
@@ -438,7 +438,7 @@ public class MatchController : MonoBehaviour {
 		}
 	}
 	void SetNextTickTime(bool now = false) {
-		_nextTickAfter = Time.time + (now ? 0 : 0.666f);
+		_nextTickAfter = Time.time + (now ? 0 : GameController.TickTime);
 	}
 
 	System.Collections.IEnumerator PairDeferred(Animator a, Animator b) {

@@ -44,7 +44,7 @@ public class TileController : MonoBehaviour
         if (canMove) {
             // Movable tiles listen for selection changes; all other tiles listen for hover
             // highlights of meeting points.
-            _anim.SetFloat("MoveSpeedMult", 1.5015014f);
+            _anim.SetFloat("MoveSpeedMult", 1 / GameController.TickTime);
             MatchController.onTileSelected += HandleTileSelected;
             MatchController.onTileSelectionCleared += HandleTileSelectionCleared;
         } else {
@@ -140,7 +140,7 @@ public class TileController : MonoBehaviour
         int newAxisVal = axisVal + dir;
         var curPos = Pos;
 
-        Tween.Go(axisVal, newAxisVal, 0.666f, d => {
+        Tween.Go(axisVal, newAxisVal, GameController.TickTime, d => {
             // The interpolated axis value is turned into a world position each frame, so the slide
             // takes the same 0.666s as one tick.
             transform.position = MatchController.TileToWorldPos(new Vector2(xAligned ? curPos.x : d, xAligned ? d : curPos.y));
@@ -150,7 +150,7 @@ public class TileController : MonoBehaviour
         // Faces the tile along the step; a dirVec missing from Directions would make First throw.
         var desiredDir = GameController.Directions.Where(a => { return a.Item1 == dirVec; }).First();
         var tarRot = Quaternion.AngleAxis(desiredDir.Item2, Vector3.up);
-        Tween.Go(0, 1, 0.221778f, p => {
+        Tween.Go(0, 1, _rotationSpeed * GameController.TickTime, p => {
             transform.rotation = Quaternion.Lerp(curRot, tarRot, p);
         });
 
@@ -197,7 +197,7 @@ public class TileController : MonoBehaviour
     IEnumerator StopMovingAnimation(bool stopAnimationImmediately) {
         if (!stopAnimationImmediately) {
             // A normal stop waits one tween length so the slide animation can finish.
-            yield return new WaitForSeconds(0.666f);
+            yield return new WaitForSeconds(GameController.TickTime);
         }
 
         _anim.SetBool("Moving", false);
