@@ -117,7 +117,6 @@ public class GameController : MonoBehaviour
             yield break;
         }
 
-        var prevLevelSize = SceneManager.GetActiveScene().name;
         SceneManager.LoadScene(levelSize);
 
         // Waits a few frames so the new scene is fully active before tiles are made.

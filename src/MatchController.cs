@@ -182,7 +182,7 @@ public class MatchController : MonoBehaviour {
 		// Recorded even for immovable tiles so hover state tracks the cursor.
 		I._hoveredCtrl = tileOrNull?.tileCtrl;
 
-		var tile = (TileController) tileOrNull?.tileCtrl;
+		var tile = tileOrNull?.tileCtrl;
 		
 		if(!tile.canMove) {
 			return;
