@@ -100,24 +100,24 @@ public class GameController : MonoBehaviour
         var levelWidth = levelByLine.Max(a => { return a.Trim().Where(c => { return _entanglementGroups.IndexOf(c) == -1; }).Count(); });
         int iMax = Mathf.Max(levelByLine.Length, levelWidth);
 
-        string levelSize = "";
+        string sceneName = "";
         int tileLength = 0;
         // Picks the first scene big enough for the larger side; ScenesAndSizes should go in rising
         // maxSize order.
         for (var i = 0; i != ScenesAndSizes.Count; ++i) {
             var sizeData = ScenesAndSizes[i];
             if (iMax <= sizeData.maxSize) {
-                levelSize = sizeData.sceneName;
+                sceneName = sizeData.sceneName;
                 tileLength = sizeData.maxSize;
                 break;
             }
         }
         // A level larger than every scene is not loaded at all.
-        if (levelSize == "") {
+        if (sceneName == "") {
             yield break;
         }
 
-        SceneManager.LoadScene(levelSize);
+        SceneManager.LoadScene(sceneName);
 
         // Waits a few frames so the new scene is fully active before tiles are made.
         yield return new WaitForEndOfFrame();
